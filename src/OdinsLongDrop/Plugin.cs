@@ -15,10 +15,7 @@ namespace OdinsLongDrop
         /// </summary>
         public const string Guid = "talvira.valheim.odinslongdrop";
         public const string Name = "Odin's Long Drop";
-        /// <summary>
-        /// The load message at the end of Awake spells this version out as text of its own.
-        /// </summary>
-        public const string Version = "0.1.0";
+        public const string Version = BuildInfo.Version;
 
         internal static ManualLogSource Log;
 
@@ -89,7 +86,7 @@ namespace OdinsLongDrop
             // beside itself.
             _longDrop = gameObject.AddComponent<LongDrop>();
 
-            Logger.LogInfo("Odin's Long Drop 0.1.0 loaded. Odin has done the sums.");
+            Logger.LogInfo($"{Name} {Version} loaded. Odin has done the sums.");
         }
 
         private void OnDestroy()
