@@ -33,13 +33,14 @@ player.LookDir = camera.forward = new Vector3(0f, -0.5f, 0.866f);
 
 new GameObject("BepInEx_Manager").AddComponent<Plugin>();
 
-// Two seconds at the edge, then a walk off it at 4 m/s, the fall under gravity, and a second after landing.
-float end = 60f, fallSpeed = 0f;
+// Two seconds at the edge, then a walk off it at 4 m/s, the fall under gravity, and a second after landing,
+// when the end is set.
+float end = float.PositiveInfinity, fallSpeed = 0f;
 string screen = null;
 while (Time.time < end)
 {
     Vector3 p = player.transform.position;
-    if (Time.time >= 2f && end == 60f)
+    if (Time.time >= 2f && float.IsPositiveInfinity(end))
     {
         p.z += 4f * Frame;
         float floor = Floor(p);
