@@ -40,7 +40,7 @@ internal sealed class World : IDisposable
     public TMP_Text Readout => Text("OdinsLongDrop_Readout");
     public TMP_Text Line => Text("OdinsLongDrop_Line");
 
-    public static TMP_Text Text(string name) => GameObject.Find(name)?.GetComponent<TMP_Text>();
+    private static TMP_Text Text(string name) => GameObject.Find(name)?.GetComponent<TMP_Text>();
 
     // A box 100 m deep with its top at `top`, from `fromZ` to `toZ` across the player's path.
     public BoxCollider Box(string name, string layer, float top, float fromZ, float toZ)
