@@ -7,11 +7,9 @@ namespace OdinsLongDrop
     // Watches over the player and shows a readout when the ground runs out, or isn't there at all.
     internal sealed class LongDrop : MonoBehaviour
     {
-        /// <summary>
-        /// This is also reused as a 0.1 m lift for the falling ray and as the 0.1 floor below which
-        /// damage counts as none.
-        /// </summary>
         private const float ScanInterval = 0.1f;
+        private const float RayLift = 0.1f;          // the falling ray starts this far above the feet
+        private const float NegligibleDamage = 0.1f; // this much or less counts as no damage
 
         private enum Kind
         {
@@ -163,9 +161,8 @@ namespace OdinsLongDrop
                 // Only once there's a surface to drop onto: no false alarm off a ledge you stepped off, and no
                 // count-up while the world's still loading you in and the ground under your spawn point isn't there yet.
                 float peak = MaxAirAltitude(player);
-                // A fall shows only after you've already dropped MinDrop from your peak. The ray
-                // starts 0.1 m above the feet.
-                if (peak - feet.y < min || !SurfaceBelow(feet + Vector3.up * ScanInterval, out float now))
+                // A fall shows only after you've already dropped MinDrop from your peak.
+                if (peak - feet.y < min || !SurfaceBelow(feet + Vector3.up * RayLift, out float now))
                 {
                     return Kind.None;
                 }
@@ -452,8 +449,7 @@ namespace OdinsLongDrop
             }
 
             dealt *= Game.m_localDamgeTakenRate;
-            // 0.1 or less counts as no damage.
-            return dealt > ScanInterval ? dealt : 0f;
+            return dealt > NegligibleDamage ? dealt : 0f;
         }
 
         private void Show(Player player, Kind kind, float drop)
