@@ -68,9 +68,9 @@ namespace OdinsLongDrop
                 new ConfigDescription("Show heights in metres or feet.",
                     new AcceptableValueList<string>("metres", "feet")));
 
-            Style = Config.Bind("Readout", "Style", "BesideCrosshair",
+            Style = Config.Bind("Readout", "Style", Readout.BesideCrosshair,
                 new ConfigDescription("Where the readout goes. BesideCrosshair: two short lines just left of the crosshair, the drop and the damage. BelowCrosshair: one line under the crosshair with the drop, the damage and the health you'd have left.",
-                    new AcceptableValueList<string>("BesideCrosshair", "BelowCrosshair")));
+                    new AcceptableValueList<string>(Readout.BesideCrosshair, Readout.BelowCrosshair)));
 
             TextScale = Config.Bind("Readout", "TextScale", 1f,
                 new ConfigDescription("Size of the readout and Odin's warning line, 0.5 to 2. 1 = sized to match the game's own HUD, which already follows your screen height and the game's GUI scale setting.",
