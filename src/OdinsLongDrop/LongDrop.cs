@@ -281,10 +281,10 @@ namespace OdinsLongDrop
 
                 // Dropped over a real mouthful of air in the last SlopeWindow probes: a step isn't steeper than the slope limit
                 // and doesn't trip this, a cliff does.
-                int ahead = Mathf.Max(0, i - SlopeWindow);
+                int windowStart = Mathf.Max(0, i - SlopeWindow);
                 // The limit scales with the probes actually available. At i = 1 only half of the
                 // 0.78 m applies.
-                bool drops = heights[ahead] - dropped > slopeOverStep * (i - ahead) / SlopeWindow;
+                bool drops = heights[windowStart] - dropped > slopeOverStep * (i - windowStart) / SlopeWindow;
 
                 if (lip < 0)
                 {
